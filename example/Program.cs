@@ -61,7 +61,7 @@ public sealed class Scene : IDisposable
         return component;
     }
 
-    // In Unity the scene's own wiring opens the panel.
+    // A command, a frame; in Unity the scene opens the panel.
     public string Do(string line)
     {
         var word = line.Split(' ', 2);
