@@ -79,7 +79,6 @@ public sealed class Scene : IDisposable
                 _players[^1].SetClientRole(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER);
                 _players[^1].JoinChannel(null, "hall");
                 break;
-            default: Console.WriteLine("commands: open, type TEXT, stream, join, leave N, click M"); break;
         }
         MonoBehaviour.NextFrame();
         return Status();

@@ -87,6 +87,7 @@ namespace Zenroro.Streaming.Runtime.UI
                 return;
 
             // [2] Unsuscribe reception events
+            AgoraController.OnReady -= Init;
             AgoraController.OnChannelJoined -= OnJoined;
             AgoraController.OnChannelLeft -= OnLeft;
             AgoraController.OnUserJoined -= OnUserJoined;
@@ -153,6 +154,12 @@ namespace Zenroro.Streaming.Runtime.UI
 
                 // [3] Deactivate player
                 _player.SetActive(false);
+
+                // [4] Fix displays
+                foreach (var (user, display) in Singleton._assignedDisplays)
+                {
+                    display.FixInput(Singleton.m_camera);
+                }
             }
         }
 
@@ -220,7 +227,7 @@ namespace Zenroro.Streaming.Runtime.UI
 
             // [4] Set display parameters
             display.SetUser(userId, connection.channelId);
-            display.FixInput(m_camera);
+            display.FixInput(FocusedDisplay || AgoraController.IsStreamer ? m_camera : _camera);
 
             // [5] Cache
             _assignedDisplays.Add(userId, display);
@@ -245,6 +252,8 @@ namespace Zenroro.Streaming.Runtime.UI
             // [4] Clear frame
             if (_assignedDisplays.Count <= 0)
                 ClearFrame();
+            else if (FocusedDisplay == display)
+                FrameAll(AgoraController.IsStreamer);
         }
 
         private void OnRoleChanged(RtcConnection connection, CLIENT_ROLE_TYPE role)

@@ -36,15 +36,10 @@ namespace Zenroro.Streaming.Runtime.UI
             // [2] Suscribe to events
             m_passwordField.onValueChanged.AddListener(CheckEmptyPassword);
             m_streamButton.onClick.AddListener(Stream);
+            AgoraController.OnRoleChanged += OnRoleChanged;
 
             // [3] Deactivate by default
             gameObject.SetActive(false);
-        }
-
-        protected override void Start()
-        {
-            // [1] Suscribe for agora role change
-            AgoraController.OnRoleChanged += OnRoleChanged;
         }
 
         protected override void OnEnable()

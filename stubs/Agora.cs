@@ -55,7 +55,6 @@ namespace Agora.Rtc
             return 0;
         }
 
-        // The new uid: one past the highest.
         public int JoinChannel(string token, string channelId)
         {
             if (!_ready)
@@ -71,7 +70,7 @@ namespace Agora.Rtc
         public int LeaveChannel()
         {
             if (_connection == null)
-                return _ready ? 0 : ERR_NOT_INITIALIZED;
+                return 0;
             _joined.Remove(this);
             if (IsHost)
                 Tell(false);
@@ -80,7 +79,6 @@ namespace Agora.Rtc
             return 0;
         }
 
-        // The channel's others hear this host come or go.
         private void Tell(bool arrived, USER_OFFLINE_REASON_TYPE reason = USER_OFFLINE_REASON_TYPE.USER_OFFLINE_QUIT)
         {
             foreach (var e in _joined.Where(e => e != this && e._connection.channelId == _connection.channelId).ToList())
@@ -91,7 +89,6 @@ namespace Agora.Rtc
         }
     }
 
-    // Agora's video renderer: keeps what it is told to show.
     public sealed class VideoSurface : MonoBehaviour
     {
         public uint uid;

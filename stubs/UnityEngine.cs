@@ -136,7 +136,6 @@ namespace UnityEngine.EventSystems
     public class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }
-        protected virtual void Start() { }
         protected virtual void OnEnable() { }
         protected virtual void OnDestroy() { }
     }
