@@ -55,7 +55,7 @@ namespace Zenroro.Streaming.Runtime.UI
         private void Awake()
         {
             // [1] Enforce solo instance. Delete invalid instances
-            if ((bool)Singleton && Singleton != this)
+            if (Singleton && Singleton != this)
             {
                 Destroy(gameObject);
                 return;
